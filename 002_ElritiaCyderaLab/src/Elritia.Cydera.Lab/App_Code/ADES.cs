@@ -1,0 +1,101 @@
+using System;
+using System.Text;
+using System.Security.Cryptography;
+using System.IO;
+
+namespace Cydera.Lab.Misc
+{
+    /// <summary>
+    /// 基于DES的算法类，加密后返回字符串是Base64字符串，不适合内存较小的处理
+    /// </summary>
+    public class ADES
+    {
+        /// <summary>
+        /// 加密解密密钥
+        /// 16位密钥
+        /// </summary>
+        public static string key_string = "1234567890123456";
+        /// <summary>
+        /// iv字符串，改为8位
+        /// </summary>
+        private static string iv_string = "12345678";
+
+        private static byte[] key = null;
+        private static byte[] iv = null;
+
+        /// <summary>
+        /// 初始化密钥
+        /// </summary>
+        private static void InitKeyAndIV()
+        {
+            key = new byte[16];
+            iv = new byte[8];
+            SHA1 sha = HashAlgorithm.Create("sha1") as SHA1;
+            byte[] temp1 = System.Text.Encoding.ASCII.GetBytes(key_string);
+            byte[] temp2 = System.Text.Encoding.ASCII.GetBytes(iv_string);
+            byte[] hash1 = sha.ComputeHash(temp1);
+            byte[] hash2 = sha.ComputeHash(temp2);
+            for (int i = 0; i < 16; i++)
+            {
+                key[i] = hash1[i];
+            }
+            for (int j = 0; j < 8; j++)
+            {
+                iv[j] = hash2[j];
+            }
+        }
+
+        /// <summary>
+        /// 加密
+        /// </summary>
+        /// <param name="data">待加密字符串</param>
+        public static String Encrypt(String data)
+        {
+            if (key == null || iv == null)
+            {
+                InitKeyAndIV();
+            }
+            Byte[] byKey = key;
+            Byte[] byIV = iv;
+            Byte[] byData = System.Text.Encoding.UTF8.GetBytes(data);
+            MemoryStream ms = new MemoryStream();
+            TripleDESCryptoServiceProvider TripleDES = new TripleDESCryptoServiceProvider();
+            CryptoStream cs = new CryptoStream(ms, TripleDES.CreateEncryptor(byKey, byIV), CryptoStreamMode.Write);
+            cs.Write(byData, 0, byData.Length);
+            cs.FlushFinalBlock();
+            String returnString = Convert.ToBase64String(ms.ToArray());
+            ms.Close();
+            cs.Close();
+            return returnString;
+        }
+
+        /// <summary>
+        /// 解密
+        /// </summary>
+        /// <param name="data">待解密字符串</param>
+        public static String Decrypt(String data)
+        {
+            if (string.IsNullOrEmpty(data))
+            {
+                return "";
+            }
+            if (key == null || iv == null)
+            {
+                InitKeyAndIV();
+            }
+            Byte[] byKey = key;
+            Byte[] byIV = iv;
+            Byte[] byData = Convert.FromBase64String(data);
+            MemoryStream ms = new MemoryStream();
+            TripleDESCryptoServiceProvider TripleDES = new TripleDESCryptoServiceProvider();
+            CryptoStream cs = new CryptoStream(ms, TripleDES.CreateDecryptor(byKey, byIV), CryptoStreamMode.Write);
+            cs.Write(byData, 0, byData.Length);
+            cs.FlushFinalBlock();
+            String returnString = System.Text.Encoding.UTF8.GetString(ms.ToArray());
+            cs.Close();
+            ms.Close();
+            return returnString;
+        }
+
+    }
+}
