@@ -360,10 +360,10 @@ namespace Cydera.Lab.Misc
 
                 int upPagerBegin = 0;
                 int upPagerEnd = 0;
-                if (PageCount % 10 != 0)
+                if (PageCount % PageSize != 0)
                 {
                     upPagerBegin = (PageCount) / PageSize * PageSize + 1;
-                    upPagerEnd = PageCount / PageSize * PageSize + PageCount % 10;
+                    upPagerEnd = PageCount / PageSize * PageSize + PageCount % PageSize;
                 }
                 else
                 {
@@ -372,7 +372,7 @@ namespace Cydera.Lab.Misc
                 }
                 int downPagerBegin = 0;
                 int downPagerEnd = 0;
-                if (PageIndex > PageSize && PageIndex % PageSize == 0)
+                if (PageIndex > PageSize)
                 {
                     downPagerBegin = (PageIndex - 1) / PageSize * PageSize + 1;
                     downPagerEnd = (PageIndex - 1) / PageSize * PageSize + PageSize;
@@ -433,10 +433,10 @@ namespace Cydera.Lab.Misc
 
                 int upPagerBegin = 0;
                 int upPagerEnd = 0;
-                if (PageCount % 10 != 0)
+                if (PageCount % PageSize != 0)
                 {
                     upPagerBegin = (PageCount) / PageSize * PageSize + 1;
-                    upPagerEnd = PageCount / PageSize * PageSize + PageCount % 10;
+                    upPagerEnd = PageCount / PageSize * PageSize + PageCount % PageSize;
                 }
                 else
                 {
@@ -445,7 +445,7 @@ namespace Cydera.Lab.Misc
                 }
                 int downPagerBegin = 0;
                 int downPagerEnd = 0;
-                if (PageIndex > PageSize && PageIndex % PageSize == 0)
+                if (PageIndex > PageSize)
                 {
                     downPagerBegin = (PageIndex - 1) / PageSize * PageSize + 1;
                     downPagerEnd = (PageIndex - 1) / PageSize * PageSize + PageSize;
@@ -504,10 +504,10 @@ namespace Cydera.Lab.Misc
 
                 int upPagerBegin = 0;
                 int upPagerEnd = 0;
-                if (PageCount % 10 != 0)
+                if (PageCount % PageSize != 0)
                 {
                     upPagerBegin = (PageCount) / PageSize * PageSize + 1;
-                    upPagerEnd = PageCount / PageSize * PageSize + PageCount % 10;
+                    upPagerEnd = PageCount / PageSize * PageSize + PageCount % PageSize;
                 }
                 else
                 {
@@ -516,7 +516,7 @@ namespace Cydera.Lab.Misc
                 }
                 int downPagerBegin = 0;
                 int downPagerEnd = 0;
-                if (PageIndex > PageSize && PageIndex % PageSize == 0)
+                if (PageIndex > PageSize)
                 {
                     downPagerBegin = (PageIndex - 1) / PageSize * PageSize + 1;
                     downPagerEnd = (PageIndex - 1) / PageSize * PageSize + PageSize;
@@ -575,10 +575,10 @@ namespace Cydera.Lab.Misc
 
                 int upPagerBegin = 0;
                 int upPagerEnd = 0;
-                if (PageCount % 10 != 0)
+                if (PageCount % PageSize != 0)
                 {
                     upPagerBegin = (PageCount) / PageSize * PageSize + 1;
-                    upPagerEnd = PageCount / PageSize * PageSize + PageCount % 10;
+                    upPagerEnd = PageCount / PageSize * PageSize + PageCount % PageSize;
                 }
                 else
                 {
@@ -587,7 +587,7 @@ namespace Cydera.Lab.Misc
                 }
                 int downPagerBegin = 0;
                 int downPagerEnd = 0;
-                if (PageIndex > PageSize && PageIndex % PageSize == 0)
+                if (PageIndex > PageSize)
                 {
                     downPagerBegin = (PageIndex - 1) / PageSize * PageSize + 1;
                     downPagerEnd = (PageIndex - 1) / PageSize * PageSize + PageSize;
