@@ -89,6 +89,20 @@ namespace Cydera.Lab.Tests
                 Assert.True(reader.IsDBNull(1));
             }
             Assert.Equal("丁", DataHelper.ExecuteScalar("SELECT Name FROM Job6 WHERE Id = @Id", DataHelper.NewParameter("@Id", 8)));
+
+            // 命令执行失败(参数值不合类型)时连接要关闭: 池里只有一个连接, 之后的查询仍能拿到它
+            DataHelper.ConnectionString = Connection + ";Max Pool Size=1;Connect Timeout=2";
+            try
+            {
+                SqlParameter bad() => DataHelper.NewParameter("@Id", DbType.Int32, "七");
+                Assert.Throws<FormatException>(() => DataHelper.ExecuteReader("SELECT * FROM Job6 WHERE Id = @Id", bad()));
+                Assert.Throws<FormatException>(() => DataHelper.ExecuteReader(CommandBehavior.SingleResult, "SELECT * FROM Job6 WHERE Id = @Id", bad()));
+                Assert.Equal("丁", DataHelper.ExecuteScalar("SELECT Name FROM Job6 WHERE Id = 8"));
+            }
+            finally
+            {
+                DataHelper.ConnectionString = Connection;
+            }
         }
 
         [Fact]

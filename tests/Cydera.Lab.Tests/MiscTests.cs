@@ -16,6 +16,8 @@ namespace Cydera.Lab.Tests
             Assert.NotEqual(text, cipher);
             Assert.Equal(text, ADES.Decrypt(cipher));
             Assert.Equal("", ADES.Decrypt(""));
+            // 密钥取自配置(App.config的ADESKey), 不再是源码里的默认密钥: 默认密钥下"C-1"加密为"jlaCIxZKyh0="
+            Assert.NotEqual("jlaCIxZKyh0=", ADES.Encrypt("C-1"));
         }
 
         [Fact]
@@ -32,14 +34,14 @@ namespace Cydera.Lab.Tests
             ZipHelper.DeCompress(archive, fromFile);
 
             byte[] packed = ZipHelper.Compress(Directory.GetFiles(source));
-            string fromBytes = Directory.CreateDirectory(Path.Combine(root, "out2")).FullName + Path.DirectorySeparatorChar;
+            string fromBytes = Directory.CreateDirectory(Path.Combine(root, "out2")).FullName;
             ZipHelper.DeCompress(new MemoryStream(packed), fromBytes);
 
             foreach (string dir in new[] { fromFile, fromBytes })
             {
                 Assert.Equal(2, Directory.GetFiles(dir).Length);
                 foreach (string file in Directory.GetFiles(source))
-                    Assert.Equal(File.ReadAllBytes(file), File.ReadAllBytes(dir + Path.GetFileName(file)));
+                    Assert.Equal(File.ReadAllBytes(file), File.ReadAllBytes(Path.Combine(dir, Path.GetFileName(file))));
             }
             Directory.Delete(root, true);
         }

@@ -162,7 +162,7 @@ namespace Cydera.Lab.Misc
                 {
                     // 生成文件,一次写一个文件
                     // -----------------
-                    using (FileStream stream = new FileStream(dirPath + Path.GetFileName(sfi.FileName), FileMode.Create, System.IO.FileAccess.Write))
+                    using (FileStream stream = new FileStream(Path.Combine(dirPath, Path.GetFileName(sfi.FileName)), FileMode.Create, System.IO.FileAccess.Write))
                     {
                         stream.Write(sfi.FileBuffer, 0, sfi.FileBuffer.Length);
                         stream.Close();

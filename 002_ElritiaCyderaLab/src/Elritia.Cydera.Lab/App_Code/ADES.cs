@@ -2,6 +2,7 @@ using System;
 using System.Text;
 using System.Security.Cryptography;
 using System.IO;
+using System.Configuration;
 
 namespace Cydera.Lab.Misc
 {
@@ -12,13 +13,13 @@ namespace Cydera.Lab.Misc
     {
         /// <summary>
         /// 加密解密密钥
-        /// 16位密钥
+        /// 16位密钥，取配置项ADESKey，未配置时用默认值
         /// </summary>
-        public static string key_string = "1234567890123456";
+        public static string key_string = ConfigurationManager.AppSettings["ADESKey"] ?? "1234567890123456";
         /// <summary>
-        /// iv字符串，改为8位
+        /// iv字符串，改为8位，取配置项ADESIV，未配置时用默认值
         /// </summary>
-        private static string iv_string = "12345678";
+        private static string iv_string = ConfigurationManager.AppSettings["ADESIV"] ?? "12345678";
 
         private static byte[] key = null;
         private static byte[] iv = null;

@@ -275,7 +275,15 @@ namespace Cydera.Lab.Misc
             command.CommandType = IsStoredProc(SqlString) ? CommandType.StoredProcedure : CommandType.Text;
             AddParameters(command, parameters);
             conn.Open();
-            return command.ExecuteReader(CommandBehavior.CloseConnection);
+            try
+            {
+                return command.ExecuteReader(CommandBehavior.CloseConnection);
+            }
+            catch
+            {
+                conn.Close();
+                throw;
+            }
         }
         /// <summary>
         /// 返回单个结果集
@@ -291,7 +299,15 @@ namespace Cydera.Lab.Misc
             command.CommandType = IsStoredProc(SqlString) ? CommandType.StoredProcedure : CommandType.Text;
             AddParameters(command, parameters);
             conn.Open();
-            return command.ExecuteReader(behavior | CommandBehavior.CloseConnection);
+            try
+            {
+                return command.ExecuteReader(behavior | CommandBehavior.CloseConnection);
+            }
+            catch
+            {
+                conn.Close();
+                throw;
+            }
         }
 
 
