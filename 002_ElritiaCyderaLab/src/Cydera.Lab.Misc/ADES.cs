@@ -31,16 +31,14 @@ namespace Cydera.Lab.Misc
         {
             key = new byte[16];
             iv = new byte[8];
-            SHA1 sha = HashAlgorithm.Create("sha1") as SHA1;
-            byte[] temp1 = System.Text.Encoding.ASCII.GetBytes(key_string);
-            byte[] temp2 = System.Text.Encoding.ASCII.GetBytes(iv_string);
-            byte[] hash1 = sha.ComputeHash(temp1);
-            byte[] hash2 = sha.ComputeHash(temp2);
-            for (int i = 0; i < 16; i++)
+            HashAlgorithm sha = HashAlgorithm.Create("sha1");
+            byte[] hash1 = sha.ComputeHash(System.Text.Encoding.ASCII.GetBytes(key_string));
+            byte[] hash2 = sha.ComputeHash(System.Text.Encoding.ASCII.GetBytes(iv_string));
+            for (int i = 0; i < key.Length; i++)
             {
                 key[i] = hash1[i];
             }
-            for (int j = 0; j < 8; j++)
+            for (int j = 0; j < iv.Length; j++)
             {
                 iv[j] = hash2[j];
             }
@@ -56,12 +54,10 @@ namespace Cydera.Lab.Misc
             {
                 InitKeyAndIV();
             }
-            Byte[] byKey = key;
-            Byte[] byIV = iv;
             Byte[] byData = System.Text.Encoding.UTF8.GetBytes(data);
             MemoryStream ms = new MemoryStream();
             TripleDESCryptoServiceProvider TripleDES = new TripleDESCryptoServiceProvider();
-            CryptoStream cs = new CryptoStream(ms, TripleDES.CreateEncryptor(byKey, byIV), CryptoStreamMode.Write);
+            CryptoStream cs = new CryptoStream(ms, TripleDES.CreateEncryptor(key, iv), CryptoStreamMode.Write);
             cs.Write(byData, 0, byData.Length);
             cs.FlushFinalBlock();
             String returnString = Convert.ToBase64String(ms.ToArray());
@@ -84,12 +80,10 @@ namespace Cydera.Lab.Misc
             {
                 InitKeyAndIV();
             }
-            Byte[] byKey = key;
-            Byte[] byIV = iv;
             Byte[] byData = Convert.FromBase64String(data);
             MemoryStream ms = new MemoryStream();
             TripleDESCryptoServiceProvider TripleDES = new TripleDESCryptoServiceProvider();
-            CryptoStream cs = new CryptoStream(ms, TripleDES.CreateDecryptor(byKey, byIV), CryptoStreamMode.Write);
+            CryptoStream cs = new CryptoStream(ms, TripleDES.CreateDecryptor(key, iv), CryptoStreamMode.Write);
             cs.Write(byData, 0, byData.Length);
             cs.FlushFinalBlock();
             String returnString = System.Text.Encoding.UTF8.GetString(ms.ToArray());
