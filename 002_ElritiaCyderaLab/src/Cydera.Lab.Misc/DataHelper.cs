@@ -349,7 +349,7 @@ namespace Cydera.Lab.Misc
                     catch (Exception ex)
                     {
                         Trans.Rollback();
-                        return ex.Message.ToString();
+                        return ex.Message;
                     }
                 }
                 Trans.Commit();

@@ -32,8 +32,7 @@ namespace Cydera.Lab.Misc
             ArrayList fileNamePool = new ArrayList();
             foreach (string file in Files)
             {
-                SerializeFileInfo temp = new SerializeFileInfo(file, File.ReadAllBytes(file));
-                fileNamePool.Add(temp);
+                fileNamePool.Add(new SerializeFileInfo(file, File.ReadAllBytes(file)));
             }
 
             //使用获取 System.IO.Stream 参数的 BinaryFormatter 构造函数
@@ -77,8 +76,7 @@ namespace Cydera.Lab.Misc
             ArrayList fileNamePool = new ArrayList();
             foreach (string file in Files)
             {
-                SerializeFileInfo temp = new SerializeFileInfo(file, File.ReadAllBytes(file));
-                fileNamePool.Add(temp);
+                fileNamePool.Add(new SerializeFileInfo(file, File.ReadAllBytes(file)));
             }
 
             //使用获取 System.IO.Stream 参数的 BinaryFormatter 构造函数
@@ -154,10 +152,10 @@ namespace Cydera.Lab.Misc
                 //  --------------------------------------------------------
                 bufferStream.Flush(); bufferStream.Position = 0;
 
-                BinaryFormatter binayFormatter = new BinaryFormatter();
-                binayFormatter.Binder = new Version1ToVersion2DeserializationBinder();
+                BinaryFormatter binaryFormatter = new BinaryFormatter();
+                binaryFormatter.Binder = new Version1ToVersion2DeserializationBinder();
 
-                ArrayList list = (ArrayList)(binayFormatter.Deserialize(bufferStream)); //序列化反序列化后得到所有文件序列化对象列表
+                ArrayList list = (ArrayList)(binaryFormatter.Deserialize(bufferStream)); //序列化反序列化后得到所有文件序列化对象列表
                 foreach (SerializeFileInfo sfi in list)
                 {
                     // 生成文件,一次写一个文件
@@ -186,9 +184,9 @@ namespace Cydera.Lab.Misc
             }
             else
             {
-                byte[] rawData = System.Text.Encoding.UTF8.GetBytes(rawString.ToString());
+                byte[] rawData = System.Text.Encoding.UTF8.GetBytes(rawString);
                 byte[] zippedData = Compress(rawData);
-                return (string)(Convert.ToBase64String(zippedData));
+                return Convert.ToBase64String(zippedData);
             }
 
 
@@ -221,8 +219,8 @@ namespace Cydera.Lab.Misc
             }
             else
             {
-                byte[] zippedData = System.Convert.FromBase64String(zippedString.ToString());
-                return (string)(System.Text.Encoding.UTF8.GetString(Decompress(zippedData)));
+                byte[] zippedData = System.Convert.FromBase64String(zippedString);
+                return System.Text.Encoding.UTF8.GetString(Decompress(zippedData));
             }
 
 
