@@ -37,14 +37,14 @@ namespace Cydera.Lab.Tests
         [Fact]
         public void ExecuteNonQueryCountsChangedRowsOnEveryConnectionForm()
         {
-            Setup("CREATE TABLE Job4 (Id int, Name nvarchar(50))");
-            string insert = "INSERT INTO Job4 (Id, Name) VALUES (@Id, @Name)";
+            Setup("CREATE TABLE Persons (Id int, Name nvarchar(50))");
+            string insert = "INSERT INTO Persons (Id, Name) VALUES (@Id, @Name)";
             Assert.Equal(1, DataHelper.ExecuteNonQuery(insert, DataHelper.NewParameter("@Id", DbType.Int32, 1), DataHelper.NewParameter("@Name", DbType.String, 50, "甲")));
             Assert.Equal(1, DataHelper.ExecuteNonQuery("CyderaLab", insert, DataHelper.NewParameter("@Id", 2), DataHelper.NewParameter("@Name", "")));
             Assert.Equal(1, DataHelper.ExecuteNonQuery(insert, DataHelper.NewParameter("@Id", 3), DataHelper.NewParameter("@Name", null)));
-            Assert.Equal(2, Scalar("SELECT COUNT(*) FROM Job4 WHERE Name IS NULL"));
-            Assert.Equal(3, DataHelper.ExecuteNonQuery("UPDATE Job4 SET Name = @Name WHERE Id > @Id", 30, DataHelper.NewParameter("@Name", "乙"), DataHelper.NewParameter("@Id", 0)));
-            Assert.Equal(3, Scalar("SELECT COUNT(*) FROM Job4 WHERE Name = '乙'"));
+            Assert.Equal(2, Scalar("SELECT COUNT(*) FROM Persons WHERE Name IS NULL"));
+            Assert.Equal(3, DataHelper.ExecuteNonQuery("UPDATE Persons SET Name = @Name WHERE Id > @Id", 30, DataHelper.NewParameter("@Name", "乙"), DataHelper.NewParameter("@Id", 0)));
+            Assert.Equal(3, Scalar("SELECT COUNT(*) FROM Persons WHERE Name = '乙'"));
         }
 
         [Fact]
@@ -68,36 +68,36 @@ namespace Cydera.Lab.Tests
         [Fact]
         public void ExecuteReaderAndScalarReadStoredValues()
         {
-            Setup("CREATE TABLE Job6 (Id int, Name nvarchar(20), Price decimal(10,2), Made datetime, Data varbinary(16), Flag bit)");
+            Setup("CREATE TABLE Goods (Id int, Name nvarchar(20), Price decimal(10,2), Made datetime, Data varbinary(16), Flag bit)");
             DateTime made = new DateTime(2026, 12, 10, 8, 30, 15);
-            DataHelper.ExecuteNonQuery("INSERT INTO Job6 VALUES (@Id, @Name, @Price, @Made, @Data, @Flag)",
+            DataHelper.ExecuteNonQuery("INSERT INTO Goods VALUES (@Id, @Name, @Price, @Made, @Data, @Flag)",
                 DataHelper.NewParameter("@Id", DbType.Int32, 7), DataHelper.NewParameter("@Name", DbType.String, 20, "丙"),
                 DataHelper.NewParameter("@Price", DbType.Decimal, 12.34m), DataHelper.NewParameter("@Made", DbType.DateTime, made),
                 DataHelper.NewParameter("@Data", DbType.Binary, 16, new byte[] { 1, 2, 255 }), DataHelper.NewParameter("@Flag", DbType.Boolean, true));
-            DataHelper.ExecuteNonQuery("INSERT INTO Job6 (Id, Name) VALUES (8, '丁')");
+            DataHelper.ExecuteNonQuery("INSERT INTO Goods (Id, Name) VALUES (8, '丁')");
 
-            using (IDataReader reader = DataHelper.ExecuteReader("SELECT * FROM Job6 WHERE Id = @Id", DataHelper.NewParameter("@Id", 7)))
+            using (IDataReader reader = DataHelper.ExecuteReader("SELECT * FROM Goods WHERE Id = @Id", DataHelper.NewParameter("@Id", 7)))
             {
                 Assert.True(reader.Read());
                 Assert.Equal(new object[] { 7, "丙", 12.34m, made, new byte[] { 1, 2, 255 }, true }, Enumerable.Range(0, 6).Select(reader.GetValue));
                 Assert.False(reader.Read());
             }
-            using (IDataReader reader = DataHelper.ExecuteReader(CommandBehavior.SingleResult, "SELECT Name, Price FROM Job6 ORDER BY Id"))
+            using (IDataReader reader = DataHelper.ExecuteReader(CommandBehavior.SingleResult, "SELECT Name, Price FROM Goods ORDER BY Id"))
             {
                 Assert.True(reader.Read() && reader.Read());
                 Assert.Equal("丁", reader.GetString(0));
                 Assert.True(reader.IsDBNull(1));
             }
-            Assert.Equal("丁", DataHelper.ExecuteScalar("SELECT Name FROM Job6 WHERE Id = @Id", DataHelper.NewParameter("@Id", 8)));
+            Assert.Equal("丁", DataHelper.ExecuteScalar("SELECT Name FROM Goods WHERE Id = @Id", DataHelper.NewParameter("@Id", 8)));
 
             // 命令执行失败(参数值不合类型)时连接要关闭: 池里只有一个连接, 之后的查询仍能拿到它
             DataHelper.ConnectionString = Connection + ";Max Pool Size=1;Connect Timeout=2";
             try
             {
                 SqlParameter bad() => DataHelper.NewParameter("@Id", DbType.Int32, "七");
-                Assert.Throws<FormatException>(() => DataHelper.ExecuteReader("SELECT * FROM Job6 WHERE Id = @Id", bad()));
-                Assert.Throws<FormatException>(() => DataHelper.ExecuteReader(CommandBehavior.SingleResult, "SELECT * FROM Job6 WHERE Id = @Id", bad()));
-                Assert.Equal("丁", DataHelper.ExecuteScalar("SELECT Name FROM Job6 WHERE Id = 8"));
+                Assert.Throws<FormatException>(() => DataHelper.ExecuteReader("SELECT * FROM Goods WHERE Id = @Id", bad()));
+                Assert.Throws<FormatException>(() => DataHelper.ExecuteReader(CommandBehavior.SingleResult, "SELECT * FROM Goods WHERE Id = @Id", bad()));
+                Assert.Equal("丁", DataHelper.ExecuteScalar("SELECT Name FROM Goods WHERE Id = 8"));
             }
             finally
             {
@@ -108,9 +108,9 @@ namespace Cydera.Lab.Tests
         [Fact]
         public void ExecuteTransactionKeepsAllOrNothing()
         {
-            Setup("CREATE TABLE Job7 (Id int, Qty int); INSERT INTO Job7 VALUES (1, 10), (2, 20)");
-            Func<int, int, SqlCommand> move = (id, n) => DataHelper.CreatCommand("UPDATE Job7 SET Qty = Qty + @n WHERE Id = @Id", DataHelper.NewParameter("@n", n), DataHelper.NewParameter("@Id", id));
-            string quantities() => string.Join(",", Enumerable.Range(1, 2).Select(id => Scalar($"SELECT Qty FROM Job7 WHERE Id = {id}")));
+            Setup("CREATE TABLE Stock (Id int, Qty int); INSERT INTO Stock VALUES (1, 10), (2, 20)");
+            Func<int, int, SqlCommand> move = (id, n) => DataHelper.CreatCommand("UPDATE Stock SET Qty = Qty + @n WHERE Id = @Id", DataHelper.NewParameter("@n", n), DataHelper.NewParameter("@Id", id));
+            string quantities() => string.Join(",", Enumerable.Range(1, 2).Select(id => Scalar($"SELECT Qty FROM Stock WHERE Id = {id}")));
 
             Assert.Equal("", DataHelper.ExecuteTransaction(new[] { move(1, -5), move(2, 5) }));
             Assert.Equal("5,25", quantities());
@@ -124,16 +124,16 @@ namespace Cydera.Lab.Tests
         [Fact]
         public void StoredProcedureRunsAndGivesItsReturnValue()
         {
-            Setup("CREATE TABLE Job8 (Symbol nvarchar(50))");
-            Setup("CREATE PROCEDURE AddJob8Symbol @Symbol nvarchar(50) AS INSERT INTO Job8 (Symbol) SELECT @Symbol WHERE NOT EXISTS (SELECT 1 FROM Job8 WHERE Symbol = @Symbol); RETURN CASE WHEN changes() = 1 THEN 1 ELSE -1 END");
+            Setup("CREATE TABLE Symbols (Symbol nvarchar(50))");
+            Setup("CREATE PROCEDURE AddSymbol @Symbol nvarchar(50) AS INSERT INTO Symbols (Symbol) SELECT @Symbol WHERE NOT EXISTS (SELECT 1 FROM Symbols WHERE Symbol = @Symbol); RETURN CASE WHEN changes() = 1 THEN 1 ELSE -1 END");
 
             SqlParameter result = DataHelper.NewReturnParameter();
-            Assert.Equal(1, DataHelper.ExecuteNonQuery("AddJob8Symbol", DataHelper.NewParameter("@Symbol", "戊"), result));
+            Assert.Equal(1, DataHelper.ExecuteNonQuery("AddSymbol", DataHelper.NewParameter("@Symbol", "戊"), result));
             Assert.Equal(ReturnValue.Succeed, (ReturnValue)result.Value);
             result = DataHelper.NewReturnParameter();
-            Assert.Equal(0, DataHelper.ExecuteNonQuery("AddJob8Symbol", DataHelper.NewParameter("@Symbol", "戊"), result));
+            Assert.Equal(0, DataHelper.ExecuteNonQuery("AddSymbol", DataHelper.NewParameter("@Symbol", "戊"), result));
             Assert.Equal(ReturnValue.Repeat, (ReturnValue)result.Value);
-            Assert.Equal(1, Scalar("SELECT COUNT(*) FROM Job8"));
+            Assert.Equal(1, Scalar("SELECT COUNT(*) FROM Symbols"));
 
             SqlException missing = Assert.Throws<SqlException>(() => DataHelper.ExecuteNonQuery("NoSuchProcedure"));
             Assert.Contains("NoSuchProcedure", missing.Message);
